@@ -2,8 +2,8 @@
 // in-memory database shared by all sessions.
 using System;
 using System.Collections.Generic;
-using System.Runtime.Serialization;
 using System.Collections.ObjectModel;
+using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
