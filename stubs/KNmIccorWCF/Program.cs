@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -44,6 +45,14 @@ namespace KNmIccorWCF
             }
             host.Description.Behaviors.Add(new ManejadorFallas());
             host.Open();
+            // Mono's TcpChannelListener compares each new connection with the socket of every
+            // channel it accepted before. The socket of a closing channel is already disposed, the
+            // comparison throws, and the new connection is dropped until the client times out.
+            // With no accepted channels kept, there is nothing to compare.
+            var campos = BindingFlags.NonPublic | BindingFlags.Instance;
+            object escucha = ((ChannelDispatcher)host.ChannelDispatchers[0]).Listener;
+            escucha = escucha.GetType().GetField("inner_listener", campos).GetValue(escucha);
+            escucha.GetType().GetField("accepted_channels", campos).SetValue(escucha, new CanalesSinGuardar());
             Console.WriteLine("Escuchando en " + direccion);
             Thread.Sleep(Timeout.Infinite);
         }
@@ -66,6 +75,11 @@ namespace KNmIccorWCF
         {
             return base.CreateSerializer(type, name, ns, new List<Type>(knownTypes) { typeof(object[]) });
         }
+    }
+
+    class CanalesSinGuardar : SynchronizedCollection<IDuplexSessionChannel>
+    {
+        protected override void InsertItem(int index, IDuplexSessionChannel item) { }
     }
 
     /// <summary>
