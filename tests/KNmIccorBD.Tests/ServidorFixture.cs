@@ -17,6 +17,7 @@ namespace KNmIccorBD.Tests
     {
         public const string Usuario = "admin", Clave = "secreto";
         public readonly string Puerto;
+        readonly string exe;
         Process servidor;
 
         public ServidorFixture()
@@ -25,15 +26,15 @@ namespace KNmIccorBD.Tests
             escucha.Start();
             Puerto = ((IPEndPoint)escucha.LocalEndpoint).Port.ToString();
             escucha.Stop();
+            var salida = new DirectoryInfo(AppContext.BaseDirectory);
+            var raiz = salida;
+            while (!File.Exists(Path.Combine(raiz.FullName, "KNmIccorBD.slnx"))) raiz = raiz.Parent;
+            exe = Path.Combine(raiz.FullName, "stubs", "KNmIccorWCF", "bin", salida.Parent.Name, "net48", "KNmIccorWCF.exe");
             Iniciar(Clave);
         }
 
         void Iniciar(string clave)
         {
-            var salida = new DirectoryInfo(AppContext.BaseDirectory);
-            var raiz = salida;
-            while (!File.Exists(Path.Combine(raiz.FullName, "KNmIccorBD.slnx"))) raiz = raiz.Parent;
-            var exe = Path.Combine(raiz.FullName, "stubs", "KNmIccorWCF", "bin", salida.Parent.Name, "net48", "KNmIccorWCF.exe");
             servidor = new Process
             {
                 StartInfo = new ProcessStartInfo("mono", $"\"{exe}\" {Puerto} {Usuario} {clave}") { RedirectStandardOutput = true }
