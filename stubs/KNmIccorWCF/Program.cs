@@ -85,7 +85,8 @@ namespace KNmIccorWCF
     /// <summary>
     /// Mono answers every exception, FaultException too, with an internal-error fault that lacks
     /// RelatesTo, so the client never matches it to its call. This sends the exception's own
-    /// message as the fault, tied to the request.
+    /// message as the fault, tied to the request. An error outside a call, such as a reply that a
+    /// client that gave up no longer reads, has no request and is left to Mono.
     /// </summary>
     class ManejadorFallas : IErrorHandler, IServiceBehavior
     {
@@ -93,6 +94,7 @@ namespace KNmIccorWCF
 
         public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
         {
+            if (OperationContext.Current == null) return;
             var codigo = new FaultCode("Sender", "http://www.w3.org/2003/05/soap-envelope");
             fault = Message.CreateMessage(version, codigo, error.Message, "http://www.w3.org/2005/08/addressing/soap/fault");
             fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
