@@ -62,7 +62,9 @@ namespace KNmIccorBD
         {
             g_valueA = valueA;
             g_valueB = valueB; 
-            // A new wrapper is built on every call, and the field then points at its channel.
+            // A new wrapper is built on every call, and the field then points at its channel. The
+            // previous channel, left broken by a reconnect or replaced, is aborted first.
+            if (com != null) ((IClientChannel)com).Abort();
             var factory = new ServiceWrapper<IKNmIccorWCF>(valueA, valueB);
             com = factory.Channel;
         }    
@@ -96,7 +98,8 @@ namespace KNmIccorBD
         /// FaultException derives from CommunicationException, so its catch must stay first.
         /// Otherwise server faults would trigger a reconnect and retry instead of being reported.
         /// Each retry runs once, outside any try, so a second failure reaches the COM caller as the
-        /// raw exception.
+        /// raw exception. A timeout is reported and the delta is not resent, since the server may
+        /// already have applied it.
         /// </summary>
         public object AS_ApplyUpdates(String ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {          
@@ -130,18 +133,9 @@ namespace KNmIccorBD
                     return recobj;
                 }
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-                var recobj = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (recobj == null)
-                {
-                    return System.DBNull.Value;
-                }
-                else
-                {
-                    return recobj;
-                }
+                throw new COMException(ex.GetType().FullName + Message);
             }            
             catch (Exception ex)
             {
@@ -558,8 +552,9 @@ namespace KNmIccorBD
         }
 
         /// <summary>
-        /// Like AS_GetRecords, this reconnects and retries once on a lost connection or a timeout.
-        /// A second failure propagates unwrapped.
+        /// Like AS_GetRecords, this reconnects and retries once on a lost connection. A second
+        /// failure propagates unwrapped. A timeout is reported and the statement is not resent,
+        /// since the server may still be running it.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -584,14 +579,9 @@ namespace KNmIccorBD
                 pDataOUT = data_out;
                 return retorno;
             }
-            catch (TimeoutException)
-            {                
-                InicializaServer();
-                var dato = (object[])pDataIN;
-                object[] data_out;
-                var retorno = this.com.EjecutarSQL(dato, out data_out, out pStError);
-                pDataOUT = data_out;
-                return retorno;
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

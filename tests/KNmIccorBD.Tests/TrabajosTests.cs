@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using KNmIccorBD;
 using Xunit;
 
@@ -19,6 +21,21 @@ namespace KNmIccorBD.Tests
             Assert.Equal(0, iccor.EjecutarSQL(new object[] { sql }.Concat(valores).ToArray(), out var filas, out var error));
             Assert.Equal("", error);
             return (object[])filas;
+        }
+
+        /// <summary>
+        /// Creates the table nombre(A), whose every insert keeps the server busy for some seconds,
+        /// and makes iccor's channel give up on a call after one second.
+        /// </summary>
+        static void TablaLenta(KNmIccor iccor, string nombre)
+        {
+            Sql(iccor, $"create table {nombre}(A)");
+            Sql(iccor, $"create table {nombre}_N(X)");
+            Sql(iccor, $"insert into {nombre}_N with recursive c(x) as (select 1 union all select x + 1 from c where x < 400) select x from c");
+            Sql(iccor, $"create trigger {nombre}_DEMORA after insert on {nombre} begin " +
+                $"select count(*) from {nombre}_N a, {nombre}_N b, {nombre}_N c where a.X + b.X + c.X = 0; end");
+            var canal = (IContextChannel)typeof(KNmIccor).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(iccor);
+            canal.OperationTimeout = TimeSpan.FromSeconds(1);
         }
 
         [Fact]
@@ -43,6 +60,11 @@ namespace KNmIccorBD.Tests
             Assert.Equal(1, iccor.EjecutarSQL(new object[] { "select * from NINGUNA" }, out var filas, out var error));
             Assert.Empty((object[])filas);
             Assert.Contains("no such table: NINGUNA", error);
+
+            // A statement that outlasts the client's timeout is reported, not sent again.
+            TablaLenta(iccor, "SQL_LENTA");
+            Assert.Throws<COMException>(() => iccor.EjecutarSQL(new object[] { "insert into SQL_LENTA values (1)" }, out _, out _));
+            Assert.Single(Sql(iccor, "select * from SQL_LENTA"));
         }
 
         [Fact]
@@ -88,6 +110,11 @@ namespace KNmIccorBD.Tests
             Assert.Equal(1, errores);
             Assert.Single(mensajes);
             Assert.Equal(3, Sql(iccor, "select * from DELTA").Length);
+
+            // A delta that outlasts the client's timeout is reported, not applied again.
+            TablaLenta(iccor, "DELTA_LENTA");
+            Assert.Throws<COMException>(() => iccor.AS_ApplyUpdates("DELTA_LENTA", new object[] { new object[] { 1L } }, -1, out errores, ref propio));
+            Assert.Single(Sql(iccor, "select * from DELTA_LENTA"));
         }
 
         [Fact]
