@@ -65,8 +65,7 @@ namespace KNmIccorBD
             // A new wrapper is built on every call, and the field then points at its channel. The
             // previous channel, left broken by a reconnect or replaced, is aborted first.
             if (com != null) ((IClientChannel)com).Abort();
-            var factory = new ServiceWrapper<IKNmIccorWCF>(valueA, valueB);
-            com = factory.Channel;
+            com = new ServiceWrapper<IKNmIccorWCF>(valueA, valueB).Channel;
         }    
 
 
@@ -87,7 +86,7 @@ namespace KNmIccorBD
                 }
                 else
                 {
-                    ((ICommunicationObject)((IClientChannel)com)).Close();
+                    ((IClientChannel)com).Close();
                 }
             }
         }
@@ -356,8 +355,7 @@ namespace KNmIccorBD
             }
             catch(FaultException ex)
             {
-                COMException cr = new COMException(ex.Message);
-                throw cr;
+                throw new COMException(ex.Message);
             }
             catch (CommunicationException ex)
             {
@@ -373,8 +371,7 @@ namespace KNmIccorBD
             }        
             catch (Exception ex)
             {
-                COMException cr = new COMException(ex.Message);
-                throw cr;
+                throw new COMException(ex.Message);
             }            
         }
 
@@ -422,8 +419,7 @@ namespace KNmIccorBD
 
             try
             {
-                var retorno = this.com.BuscarFechaServidor();
-                return retorno;                
+                return this.com.BuscarFechaServidor();
             }
             catch(FaultException ex)
             {
@@ -504,8 +500,7 @@ namespace KNmIccorBD
             try
             {
                 var dato = (object[])pDataIN;
-                var recObj = this.com.GenerarRMT(dato);
-                return recObj;                
+                return this.com.GenerarRMT(dato);
             }
             catch(FaultException ex)
             {
