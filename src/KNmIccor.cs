@@ -27,7 +27,7 @@ namespace KNmIccorBD
         /// Shown instead of the exception text when a call fails on a timeout, and in some methods
         /// on a lost connection too.
         /// </summary>
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         /// <summary>
         /// g_data_in holds the last login input so that InicializaServer can replay the same login
         /// after reconnecting.
@@ -134,7 +134,7 @@ namespace KNmIccorBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }            
             catch (Exception ex)
             {
@@ -224,7 +224,7 @@ namespace KNmIccorBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -248,7 +248,7 @@ namespace KNmIccorBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -273,7 +273,7 @@ namespace KNmIccorBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -298,7 +298,7 @@ namespace KNmIccorBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -327,7 +327,7 @@ namespace KNmIccorBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -402,11 +402,11 @@ namespace KNmIccorBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName+  Message);
+                throw new COMException(ex.GetType().FullName+  MensajeInactividad);
             }    
             catch (Exception ex)
             {
@@ -427,11 +427,11 @@ namespace KNmIccorBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName+ "  " + Message);
+                throw new COMException(ex.GetType().FullName+ "  " + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName+ "  " + Message);
+                throw new COMException(ex.GetType().FullName+ "  " + MensajeInactividad);
             }       
             catch (Exception ex)
             {
@@ -453,11 +453,11 @@ namespace KNmIccorBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -481,11 +481,11 @@ namespace KNmIccorBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName+ "  " + Message);
+                throw new COMException(ex.GetType().FullName+ "  " + MensajeInactividad);
             }            
             catch (Exception ex)
             {
@@ -508,11 +508,11 @@ namespace KNmIccorBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName +  "  " + Message);
+                throw new COMException(ex.GetType().FullName +  "  " + MensajeInactividad);
             }        
             catch (Exception ex)
             {
@@ -534,11 +534,11 @@ namespace KNmIccorBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName+ "  " + Message);
+                throw new COMException(ex.GetType().FullName+ "  " + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -576,7 +576,7 @@ namespace KNmIccorBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
